@@ -19,4 +19,5 @@ sleep 1
 nginx -p "$PWD" -c nginx.conf -e run/nginx.log
 url=http://127.0.0.1:8080/Base_FormConfig/SysFormExportTemple.aspx
 for i in $(seq 60); do curl -sf -o /dev/null "$url" && break; sleep 1; done
+curl -sf -o /dev/null "$url"
 echo "Serving $url?iFormID=..."
