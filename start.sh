@@ -15,7 +15,6 @@ mkdir -p run
 pkill -f "nginx -p .* -c nginx.conf" || true
 pkill -f fastcgi-mono-server4 && sleep 1 || true
 setsid fastcgi-mono-server4 /applications=/:"$PWD/src" /socket=tcp:127.0.0.1:9000 > run/fastcgi.log 2>&1 < /dev/null &
-sleep 1
 nginx -p "$PWD" -c nginx.conf -e run/nginx.log
 url=http://127.0.0.1:8080/Base_FormConfig/SysFormExportTemple.aspx
 for i in $(seq 60); do curl -sf -o /dev/null "$url" && break; sleep 1; done
