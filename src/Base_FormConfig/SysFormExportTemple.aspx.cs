@@ -27,7 +27,7 @@ public class Base_FormConfig_SysFormExportTemple : System.Web.UI.Page
         if (otype == "")
         {
             string iFormID = Request.QueryString["iFormID"] == null ? "" : Request.QueryString["iFormID"].ToString();
-            bool isDetail = (Request.QueryString["isDetail"] == null ? 0 : (Request.QueryString["isDetail"].ToString() == "1"?1:0))==1;
+            bool isDetail = Request.QueryString["isDetail"] == "1";
             string tableName = Request.QueryString["tableName"] == null ? "" : Request.QueryString["tableName"].ToString();
             if (iFormID != "")
             {
@@ -119,7 +119,7 @@ public class Base_FormConfig_SysFormExportTemple : System.Web.UI.Page
             {
                 FileUpload1.SaveAs(path + "//" + FileUpload1.FileName);//保存表单模版
                 string iFormID = Request.QueryString["iFormID"] == null ? "" : Request.QueryString["iFormID"].ToString();
-                bool isDetail = (Request.QueryString["isDetail"] == null ? 0 : (Request.QueryString["isDetail"].ToString() == "1" ? 1 : 0)) == 1;
+                bool isDetail = Request.QueryString["isDetail"] == "1";
                 string tableName = Request.QueryString["tableName"] == null ? "" : Request.QueryString["tableName"].ToString();
                 if (iFormID != "")
                 {
