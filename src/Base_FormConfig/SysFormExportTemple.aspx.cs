@@ -142,14 +142,14 @@ public class Base_FormConfig_SysFormExportTemple : System.Web.UI.Page
                     catch (Exception error)
                     {
                         string ex = error.Message.Replace("\r\n", " ").Replace("\n", " ");
-                        ClientScript.RegisterStartupScript(this.GetType(), "", "<script>alert(\"更新数据库时出错：" + ex.Replace("\r\n", "\r\n").Replace("\n", @"\n") + "\")</script>");
+                        ClientScript.RegisterStartupScript(this.GetType(), "", "<script>alert(\"更新数据库时出错：" + ex + "\")</script>");
                     }
                 }
             }
             catch (Exception error)
             {
                 string ex = error.Message.Replace("\r\n", " ").Replace("\n", " ");
-                ClientScript.RegisterStartupScript(this.GetType(), "", "<script>alert(\"上传文件时出错：" + ex.Replace("\r\n", "\r\n").Replace("\n", @"\n") + "\")</script>");
+                ClientScript.RegisterStartupScript(this.GetType(), "", "<script>alert(\"上传文件时出错：" + ex + "\")</script>");
             }
     }
 }
