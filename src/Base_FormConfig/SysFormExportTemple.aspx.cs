@@ -59,8 +59,8 @@ public class Base_FormConfig_SysFormExportTemple : System.Web.UI.Page
             string filename = Request.Params["filename"] == null ? "" : Request.Params["filename"].ToString();
             if(filename !="")
             {
-                string virpath = Server.MapPath("../FileUpload/Files/Excel/ExcelTemplate/"+filename);//虚拟路径转物理路径
-                if (System.IO.File.Exists(virpath))
+                string physicalPath = Server.MapPath("../FileUpload/Files/Excel/ExcelTemplate/"+filename);//虚拟路径转物理路径
+                if (System.IO.File.Exists(physicalPath))
                 {
                     string connection = ConfigurationManager.ConnectionStrings["SysBase"].ConnectionString;
                     string iFormID = Request.Params["iFormID"] == null ? "" : Request.Params["iFormID"].ToString();
