@@ -33,7 +33,7 @@ public class Base_FormConfig_SysFormExportTemple : System.Web.UI.Page
             {
                 string connection = ConfigurationManager.ConnectionStrings["SysBase"].ConnectionString;
                 sqlHelper sql = new sqlHelper(connection);
-                DataTable dt = new DataTable();
+                DataTable dt;
                 if (!isDetail)
                 {
                     dt = sql.getTableData("select sExcelTemplate from bscDataBill where iFormID='" + SqlText(iFormID) + "'");
